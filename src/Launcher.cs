@@ -179,27 +179,27 @@ internal static class Launcher
         RegistryView[] views = { RegistryView.Registry32, RegistryView.Registry64 };
         foreach (RegistryView view in views)
         {
-        using (RegistryKey registry = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
-        {
-            foreach (string key in keys)
+            using (RegistryKey registry = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
             {
-                using (RegistryKey install = registry.OpenSubKey(key))
+                foreach (string key in keys)
                 {
-                    if (install == null)
+                    using (RegistryKey install = registry.OpenSubKey(key))
                     {
-                        continue;
-                    }
-                    // Both value spellings are tried. A value that is missing or not a string
-                    // gives null, and IsGameDirectory turns that into a skip.
-                    string candidate = (install.GetValue("InstallDir")
-                        ?? install.GetValue("Install Dir")) as string;
-                    if (IsGameDirectory(candidate))
-                    {
-                        return candidate;
+                        if (install == null)
+                        {
+                            continue;
+                        }
+                        // Both value spellings are tried. A value that is missing or not a string
+                        // gives null, and IsGameDirectory turns that into a skip.
+                        string candidate = (install.GetValue("InstallDir")
+                            ?? install.GetValue("Install Dir")) as string;
+                        if (IsGameDirectory(candidate))
+                        {
+                            return candidate;
+                        }
                     }
                 }
             }
-        }
         }
         return null;
     }
